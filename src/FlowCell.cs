@@ -50,6 +50,8 @@ public class FlowCell : MonoBehaviour
         transform.localScale = Vector3.one * cellSize;
         name = $"Cell_{ij.x}_{ij.y}";
 
+        GetComponent<SpriteRenderer>().sprite = grid.cellSprite;
+        EnsureLabel(grid, cellSize);
         Redraw();
     }
 
