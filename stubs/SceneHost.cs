@@ -192,7 +192,7 @@ namespace UnityEngine
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public |
                                                         BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (!(f.IsPublic && !f.IsNotSerialized) && !f.IsDefined(typeof(SerializeField))) continue;
+                        if (!(f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute))) && !f.IsDefined(typeof(SerializeField))) continue;
                         object value = f.GetValue(c);
                         if (value is IList && value.GetType().IsGenericType)
                             value = Activator.CreateInstance(value.GetType(), value);
