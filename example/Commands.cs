@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -97,8 +98,7 @@ public class Commands
     {
         foreach (MonoBehaviour mb in target.GetComponents<MonoBehaviour>())
         {
-            var f = mb.GetType().GetField(field, System.Reflection.BindingFlags.Instance
-                | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+            var f = mb.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             if (f == null) continue;
             f.SetValue(mb, f.FieldType.IsEnum
                 ? Enum.Parse(f.FieldType, value)
