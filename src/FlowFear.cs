@@ -17,7 +17,7 @@ public class FlowFear : MonoBehaviour
 
     void Start()
     {
-        // Camera.main can be null; GetMouseWorldPos has no guard for that here.
+        // Camera.main can be null; GetMouseWorldPos then returns the raw screen position.
         _cam = Camera.main;
         if (grid != null)
         {
@@ -78,6 +78,7 @@ public class FlowFear : MonoBehaviour
 
     Vector3 GetMouseWorldPos()
     {
+        if (_cam == null) return Input.mousePosition;
         Vector3 m = Input.mousePosition;
         // Depth from camera to this object so the screen point maps onto its plane.
         m.z = Mathf.Abs(_cam.transform.position.z - transform.position.z);
