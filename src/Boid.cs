@@ -108,7 +108,8 @@ public class Boid : MonoBehaviour
             if (sqrDist > rayDistance * rayDistance) continue;
 
             // SEPARATION
-            separationSteer += offset.normalized / offset.magnitude;
+            // A neighbour at the same point has no direction; 0 / 0 would make the sum NaN.
+            if (sqrDist > 0f) separationSteer += offset.normalized / offset.magnitude;
 
             // ALIGNMENT
             alignmentSteer += (Vector2)other.up;
