@@ -38,7 +38,7 @@ public class Boid : MonoBehaviour
         // The list is reused every step, so it is emptied before Query fills it.
         foundNeighbours.Clear();
         Vector2 halfSize = new Vector2(rayDistance, rayDistance);
-        AABB range = new AABB((Vector2)transform.position, halfSize);
+        AABB range = new AABB(transform.position, halfSize);
         QuadtreeCollisionRats.Instance.quadtreeRats.Query(range, foundNeighbours);
         Vector2 force = CalcMovement();
         Move(force);

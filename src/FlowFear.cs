@@ -36,7 +36,7 @@ public class FlowFear : MonoBehaviour
         if(snapToCellCenter)
         {
             Vector2Int homeCell = grid.WorldToCell(transform.position);
-            transform.position = (Vector3)grid.CellCenterWorld(homeCell);
+            transform.position = grid.CellCenterWorld(homeCell);
         }
 
         var c = grid.WorldToCell(transform.position);
@@ -72,7 +72,7 @@ public class FlowFear : MonoBehaviour
         if (snapToCellCenter && grid != null)
         {
             var gridPos = grid.WorldToCell(transform.position);
-            transform.position = (Vector3)grid.CellCenterWorld(gridPos);
+            transform.position = grid.CellCenterWorld(gridPos);
         }
     }
 

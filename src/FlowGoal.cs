@@ -38,7 +38,7 @@ public class FlowGoal : MonoBehaviour
         if(snapToCellCenter)
         {
             Vector2Int homeCell = grid.WorldToCell(transform.position);
-            transform.position = (Vector3)grid.CellCenterWorld(homeCell);
+            transform.position = grid.CellCenterWorld(homeCell);
         }
 
         if (c != _lastCell)
@@ -68,7 +68,7 @@ public class FlowGoal : MonoBehaviour
         if (snapToCellCenter && grid != null)
         {
             var gridPos = grid.WorldToCell(transform.position);
-            transform.position = (Vector3)grid.CellCenterWorld(gridPos);
+            transform.position = grid.CellCenterWorld(gridPos);
         }
     }
 
