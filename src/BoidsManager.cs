@@ -44,11 +44,11 @@ public class BoidsManager : MonoBehaviour {
             // a slight bias toward negative x and y.
             var random = Random.Range(0, 360);
             // Only this angle is used, as the spin around z.
-            var random2 = Random.Range(0, 360);
-            var random3 = Random.Range(-5, 5);
-            var random4 = Random.Range(-5, 5);
-            Vector3 spawnPosition = new Vector3(transform.position.x + random3, transform.position.y + random4, transform.position.z);
-            Quaternion spawnRotation = Quaternion.Euler(0, 0, random2);
+            var angle = Random.Range(0, 360);
+            var offsetX = Random.Range(-5, 5);
+            var offsetY = Random.Range(-5, 5);
+            Vector3 spawnPosition = new Vector3(transform.position.x + offsetX, transform.position.y + offsetY, transform.position.z);
+            Quaternion spawnRotation = Quaternion.Euler(0, 0, angle);
             Instantiate(boidPrefab, spawnPosition, spawnRotation);
         }
     }
