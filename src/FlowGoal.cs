@@ -37,8 +37,7 @@ public class FlowGoal : MonoBehaviour
 
         if(snapToCellCenter)
         {
-            Vector2Int homeCell = grid.WorldToCell(transform.position);
-            transform.position = grid.CellCenterWorld(homeCell);
+            transform.position = grid.CellCenterWorld(c);
         }
 
         if (c != _lastCell)
